@@ -44,7 +44,7 @@ namespace Renlarex.ML.Products.DWA {
         public String Version {
             get { return version; }
             set { 
-                version = "";
+                version = value;
             }
         }
 
@@ -92,7 +92,7 @@ namespace Renlarex.ML.Products.DWA {
             // Each byte is widened to one char with no text decoding, so every char holds the raw
             // value 0-255 and the casts back to byte below return it unchanged.
             buff = new byte[sport.BytesToRead];
-            charBuff = new char[sport.BytesToRead];
+            charBuff = new char[buff.Length];
             sport.Read(buff, 0, buff.Length);
             Array.Copy(buff, charBuff, buff.Length);
             strRx.Append(charBuff);
