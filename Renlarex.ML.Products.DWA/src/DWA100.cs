@@ -115,13 +115,11 @@ namespace Renlarex.ML.Products.DWA {
                             // not the check passes.
                             if(Proto.CRC(strRx.ToString().ToCharArray(0, 5), 0, 5) == 0) {
                                 byte hb, lb;
-                                UInt16 tmp;
                                 hb = (byte)strRx[2];
                                 lb = (byte)strRx[3];
                                 // High byte first, e.g. 0x80 and 0x01 give 0x8001, which is BUZ |
                                 // C01.
-                                tmp = (UInt16)((hb << 8) | lb);
-                                status = (SystemStatus)tmp;
+                                status = (SystemStatus)((hb << 8) | lb);
 
                             }
                             strRx.Remove(0, 5);

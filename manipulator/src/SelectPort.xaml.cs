@@ -21,12 +21,10 @@ namespace manipulator
 		private void Ports()
 		{
 			string[] ports = SerialPort.GetPortNames();
-			string pname;
 			if (ports != null && ports.Length > 0)
 				foreach (string pn in ports)
 				{
-					pname = pn;
-					cBoxPorts.Items.Add(pname);
+					cBoxPorts.Items.Add(pn);
 				}
 			if (cBoxPorts.Items.Count > 0)
 				cBoxPorts.SelectedIndex = 0;
